@@ -101,18 +101,16 @@ public class PopupManager : MonoBehaviour
     }
 
     /// <summary>
-    /// With time = 3 the label reads 3, then 3, 2, 1 at one-second steps. At 4 s it shows titleBtn
-    /// and unlocks. With zero or a negative time it unlocks after 1 s.
+    /// With time = 3 the label reads 3, 2, 1 at one-second steps. At 3 s it shows titleBtn and
+    /// unlocks. With zero or a negative time it unlocks at once.
     /// </summary>
     IEnumerator CountdownCoroutine(int time, string titleBtn)
     {
-        txtBtn.text = time.ToString();
         for (int i = time; i > 0; i--)
         {
-            yield return new WaitForSeconds(1f);
             txtBtn.text = i.ToString();
+            yield return new WaitForSeconds(1f);
         }
-        yield return new WaitForSeconds(1f);
         txtBtn.text = titleBtn;
         btnPopupPanel.interactable = true;
     }

@@ -22,7 +22,7 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Countdown has its own source, so it is not cut off by click or feedback sounds. Those three
+    /// Countdown has its own source, so it is not cut off by click, feedback or end sounds. Those
     /// share a source and stop each other.
     /// </summary>
     public void PlaySoundCountDown()
@@ -45,5 +45,7 @@ public class SoundManager : MonoBehaviour
 
     public void PlaySoundEnd()
     {
+        sound.clip = clipEnd;
+        sound.Play();
     }
 }
