@@ -166,15 +166,10 @@ namespace BestHTTP.SocketIO
         }
 
         /// <summary>
-        /// With a callback, the server's ack reaches it, its packet holding the ack's arguments.
+        /// The server's ack reaches the callback, its packet holding the ack's arguments.
         /// </summary>
         public Socket Emit(string eventName, SocketIOAckCallback callback, params object[] args)
         {
-            if (callback == null)
-            {
-                manager.Run(manager.client.EmitAsync(eventName, args));
-                return this;
-            }
             manager.Run(manager.client.EmitAsync(eventName, args, message =>
             {
                 List<object> items = (List<object>)Json.Decode(message.RawText);
