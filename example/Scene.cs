@@ -50,7 +50,18 @@ public static class Scene
         switch (words[0])
         {
             case "type" when target?.GetComponent<TMP_InputField>() is TMP_InputField input:
+                // As in the engine, the typed letters are keys down in a frame in which the field has the focus.
                 input.text = words.Length > 2 ? words[2] : string.Empty;
+                foreach (char letter in input.text.ToLowerInvariant())
+                {
+                    if (Enum.IsDefined(typeof(KeyCode), (int)letter))
+                    {
+                        Input.PressKey((KeyCode)letter);
+                    }
+                }
+                input.isFocused = true;
+                Run(0);
+                input.isFocused = false;
                 break;
             case "click" when target?.GetComponent<Toggle>() is Toggle toggle:
                 toggle.isOn = !toggle.isOn;

@@ -209,6 +209,7 @@ public class GameManager : MonoBehaviour
         txtHits.text = hitsTotal.ToString();
         errorsTotal = 0;
         txtErrors.text = errorsTotal.ToString();
+        comboTotal = 1;
         numberOfQuestion = 0;
         Global.loadingManager.animCanvas.Play("ExitStatsAndStart");
         Global.loadingManager.animLogo.Play("LogoGreen");
@@ -262,6 +263,7 @@ public class GameManager : MonoBehaviour
         txtHits.text = hitsTotal.ToString();
         errorsTotal = 0;
         txtErrors.text = errorsTotal.ToString();
+        comboTotal = 1;
         Global.rankingManager.rankingReceived = false;
         timerBarFloat = 5f;
         pointsBarTimer = 100;

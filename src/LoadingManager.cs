@@ -86,7 +86,7 @@ public class LoadingManager : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-		if(Input.GetKeyDown(KeyCode.Q)){
+		if(Input.GetKeyDown(KeyCode.Q) && !inputNickRegister.isFocused && !inputPasswordRegister.isFocused && !inputNickLogin.isFocused && !inputPasswordLogin.isFocused){
 			PlayerPrefs.DeleteAll ();
 		}
 	}

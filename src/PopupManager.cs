@@ -37,16 +37,19 @@ public class PopupManager : MonoBehaviour
 
     /// <summary>
     /// Does nothing if no pop-up is shown. Otherwise it waits 0.6 s so the exit animation can play
-    /// before the object is hidden.
+    /// before the object is hidden, unless another panel was shown meanwhile.
     /// </summary>
     IEnumerator ClosePopupCoroutine()
     {
         if (isShowed)
         {
             animPopup.Play("PopupExit");
-            yield return new WaitForSeconds(0.6f);
-            animPopup.gameObject.SetActive(false);
             isShowed = false;
+            yield return new WaitForSeconds(0.6f);
+            if (!isShowed)
+            {
+                animPopup.gameObject.SetActive(false);
+            }
         }
     }
 

@@ -146,7 +146,8 @@ public class JobTests : IDisposable
         lines.Clear();
 
         Scene.Do("type inputNickLogin " + nick);
-        Scene.Do("type inputPasswordLogin wrong-password");
+        Scene.Do("type inputPasswordLogin quite-wrong");
+        Assert.Equal(nick, PlayerPrefs.GetString("UserNick", null));
         Scene.Do("click BtnLoginContinue");
         Shown("animPopup/txtSubtitle = \"Invalid username or password\"");
         Shown("animPopup/btnPopupPanel/txtBtn = \"OK\"");
@@ -285,7 +286,10 @@ public class JobTests : IDisposable
     {
         Register();
         Join();
-        Answer(true);
+        while (int.Parse(Global.gameManager.txtTimeLeftGame.text) > 2)
+        {
+            Answer(true);
+        }
         lines.Clear();
         Shown("animPopup/txtSubtitle = \"Loading rank...\"", 30);
         string slot = "holderSlotsRankingFinal/prefabSlotRankingFinal(Clone)/";
@@ -298,6 +302,11 @@ public class JobTests : IDisposable
         Shown("txtCountdown = \"3\"");
         Until(() => Global.gameManager.buttonsAnswers[0].btn.interactable);
         Assert.Contains(lines, line => line.StartsWith("txtQuestion = "));
+
+        string points = Global.gameManager.txtTimerBar.text;
+        Answer(true);
+        Assert.Equal(points, Global.gameManager.txtScore.text);
+        Assert.Contains("animCombo plays ComboEnter", lines);
     }
 
     [Fact]

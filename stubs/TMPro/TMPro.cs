@@ -25,5 +25,10 @@ namespace TMPro
             get => shown;
             set => RenderLog.Text(this, ref shown, value);
         }
+
+        /// <summary>
+        /// True while the player types into the field; the host sets it.
+        /// </summary>
+        public bool isFocused { get; set; }
     }
 }

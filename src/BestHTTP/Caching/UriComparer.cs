@@ -14,7 +14,7 @@ namespace BestHTTP.Caching
 
         public int GetHashCode(Uri uri)
         {
-            return uri.ToString().GetHashCode();
+            return uri.GetComponents(UriComponents.HttpRequestUrl, UriFormat.SafeUnescaped).GetHashCode();
         }
     }
 }
