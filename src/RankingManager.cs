@@ -54,7 +54,7 @@ public class RankingManager : MonoBehaviour
         // Array index to 1-based rank. Rank 1 gets colorSecondary and rank 2 gets colorPrimary,
         // alternating.
         pos++;
-        GameObject newSlot = Instantiate(prefabSlotRankingFinal, holderSlotsRankingFinal) as GameObject;
+        GameObject newSlot = Instantiate(prefabSlotRankingFinal, holderSlotsRankingFinal);
         RankingGeneralSlot slot = newSlot.GetComponent<RankingGeneralSlot>();
         slot.FillTexts(pos, nick, fails, hits, score);
         if (isPlayer)
