@@ -49,12 +49,10 @@ public class I_SocketManager : MonoBehaviour
 	#region PUBLIC_METHODS
 	public void CreateSocketRef ()
 	{
-		TimeSpan miliSecForReconnect = TimeSpan.FromMilliseconds (1000);
-
 		options = new SocketOptions ();
 		options.ReconnectionAttempts = 3;
 		options.AutoConnect = false;
-		options.ReconnectionDelay = miliSecForReconnect;
+		options.ReconnectionDelay = TimeSpan.FromMilliseconds (1000);
 		options.ConnectWith = BestHTTP.SocketIO.Transports.TransportTypes.WebSocket;
 
 		//Initialize the SocketManager

@@ -113,13 +113,11 @@ public class LoadingManager : MonoBehaviour {
 
 	IEnumerator LogoAndTitleUp(){
 		float timeElapsed = 0;
-		bool isTimeElapsed = false;
 
 		while (!isLoadingFinished) {
 			timeElapsed += Time.deltaTime;
 
 			if (timeElapsed > 1.0f) {
-				isTimeElapsed = true;
 				isLoadingFinished = true;
 			}
 			yield return null;
